@@ -131,7 +131,7 @@ namespace Garletor.Core.FileCheck
 		{
 			// Module numbers index bits 1 to 64 of the flag mask, with module n mapping to bit
 			// n-1.
-			if (module < 0 || module > 64)
+			if (module < 1 || module > 64)
 			{
 				throw new ArgumentOutOfRangeException(
 				   "Module number for IsModuleActive should be a positive number and smaller or equal than 64.");

@@ -22,7 +22,7 @@ namespace Garletor.Core.FileCheck
             }
             if (productInfo == null)
             {
-                throw new ArgumentNullException("licenseInfo");
+                throw new ArgumentNullException("productInfo");
             }
             FileCheck = abstractFileCheck;
             ProductInfo = productInfo;

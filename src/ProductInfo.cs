@@ -45,7 +45,7 @@ namespace Garletor.Core.FileCheck
 		/// </summary>
 		public Int64 Z { get; set; }
 
-		public Int32 GenerateRandomValue(Int32 min, Int32 max)
+		public Int64 GenerateRandomValue(Int32 min, Int32 max)
 		{
             // X equal to zero turns randomisation off and yields 0. The upper bound is exclusive,
             // as with Random.Next.

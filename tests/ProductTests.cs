@@ -119,7 +119,7 @@ namespace Garletor.Core.FileCheck.Tests
         }
 
         [Fact]
-        public void VersionsAndActivationMethodComeFromTheComponent()
+        public void VersionsComeFromTheComponent()
         {
             using (var nodeLock = StandIn.NodeLock())
             using (var network = StandIn.Network())
@@ -127,6 +127,15 @@ namespace Garletor.Core.FileCheck.Tests
                 Assert.Equal(100, nodeLock.ReturnDLLVersion());
                 Assert.Equal(0, nodeLock.ReturnServiceVersion());
                 Assert.Equal(200, network.ReturnServiceVersion());
+            }
+        }
+
+        [Fact]
+        public void ActivationMethodComesFromTheComponent()
+        {
+            using (var nodeLock = StandIn.NodeLock())
+            using (var network = StandIn.Network())
+            {
                 Assert.Equal(ActivationMethods.UnlockingKey, nodeLock.ActivationMethod);
                 Assert.False(nodeLock.UsesLicenseCertificate);
                 Assert.Equal((ActivationMethods)(-1), network.ActivationMethod);

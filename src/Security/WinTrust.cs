@@ -55,7 +55,7 @@ namespace Garletor.Core.FileCheck.Security
         {
             var fileInfo = new WinTrustFileInfo { FilePath = fileName };
             fileInfo.StructSize = (uint)Marshal.SizeOf(fileInfo);
-            var fileInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf(fileInfo));
+            var fileInfoPointer = Marshal.AllocHGlobal((int)fileInfo.StructSize);
             try
             {
                 Marshal.StructureToPtr(fileInfo, fileInfoPointer, false);

@@ -19,16 +19,16 @@ namespace Garletor.Core.FileCheck
 		internal delegate int _LogUserOffDelegate(ref long parmRandomNumber, ref long parmChecksum);
 		internal delegate int _LogUserOnDelegate(ref long parmRandomNumber, ref long parmChecksum);
 		internal delegate int _ReturnLicenseSeatDelegate();
-		internal NetworkFileCheck._AuthorizeLicenseSeatDelegate _AuthorizeLicenseSeat;
-		internal NetworkFileCheck._ExportLicenseSeatDelegate _ExportLicenseSeat;
-		internal NetworkFileCheck._GetConcurrentUsersDelegate _GetConcurrentUsers;
-		internal NetworkFileCheck._GetMaxNumberOfUsersDelegate _GetMaxNumberOfUsers;
-		internal NetworkFileCheck._GetMaxUserStatisticDelegate _GetMaxUserStatistic;
-		internal NetworkFileCheck._IsServerLocalDelegate _IsServerLocal;
-		internal NetworkFileCheck._LogUserOnDelegate _LogUserOn;
-		internal NetworkFileCheck._LogUserOffDelegate _LogUserOff;
-		internal NetworkFileCheck._ReturnLicenseSeatDelegate _ReturnLicenseSeat;
-		internal NetworkFileCheck._DisplayRequestNumberDelegate _DisplayRequestNumber;
+		internal _AuthorizeLicenseSeatDelegate _AuthorizeLicenseSeat;
+		internal _ExportLicenseSeatDelegate _ExportLicenseSeat;
+		internal _GetConcurrentUsersDelegate _GetConcurrentUsers;
+		internal _GetMaxNumberOfUsersDelegate _GetMaxNumberOfUsers;
+		internal _GetMaxUserStatisticDelegate _GetMaxUserStatistic;
+		internal _IsServerLocalDelegate _IsServerLocal;
+		internal _LogUserOnDelegate _LogUserOn;
+		internal _LogUserOffDelegate _LogUserOff;
+		internal _ReturnLicenseSeatDelegate _ReturnLicenseSeat;
+		internal _DisplayRequestNumberDelegate _DisplayRequestNumber;
 		/// <summary>
 		/// -1 marks the module flags as not yet read. Any other value is a cached bit mask and is
 		/// reused for every later module query.

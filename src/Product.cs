@@ -38,11 +38,10 @@ namespace Garletor.Core.FileCheck
         {
             get
             {
-                var test = FileCheck.GetActivationMethod();
+                var activationMethod = FileCheck.GetActivationMethod();
                 // Parsing a numeric string keeps numbers ActivationMethods does not define,
                 // instead of throwing.
-                var activationMethod = (ActivationMethods)Enum.Parse(typeof(ActivationMethods), test.ToString());
-                return activationMethod;
+                return (ActivationMethods)Enum.Parse(typeof(ActivationMethods), activationMethod.ToString());
             }
         }
 
@@ -220,8 +219,7 @@ namespace Garletor.Core.FileCheck
                 throw new FileCheckException(retVal);
             }
 
-            var proofOfRemovalCode = new ProofOfRemovalCode(buffer.ToString());
-            return proofOfRemovalCode;
+            return new ProofOfRemovalCode(buffer.ToString());
         }
 
         /// <summary>
@@ -252,8 +250,7 @@ namespace Garletor.Core.FileCheck
                 throw new FileCheckException(retVal);
             }
 
-            var deactivationCertificateCode = new DeactivationCertificateCode(buffer.ToString());
-            return deactivationCertificateCode;
+            return new DeactivationCertificateCode(buffer.ToString());
         }
 
         /// <summary>
